@@ -167,8 +167,8 @@ namespace MemeMadness.Story
             /// </summary>
             private static void Prefix(CardChoice __instance, int targetCardID, int pickId)
             {
-                var go = PhotonNetwork.GetPhotonView(targetCardID);
-                var ci = go != null ? go.GetComponent<CardInfo>() : null;
+                var view = PhotonNetwork.GetPhotonView(targetCardID);
+                var ci = view != null ? view.GetComponent<CardInfo>() : null;
                 OnPicked(ResolvePicker(__instance, pickId), Cards.MadCards.KeyOf(ci));
             }
         }
@@ -191,7 +191,7 @@ namespace MemeMadness.Story
             /// <summary>
             /// Shared across spawn calls; picked on the first card of each offer.
             /// </summary>
-            private static int btSlot;
+            private static int beforeTaxesSlot;
 
             [HarmonyPriority(HarmonyLib.Priority.Last)]
             private static void Postfix(CardChoice __instance, ref GameObject __result, Vector3 pos, Quaternion rot)
@@ -200,26 +200,26 @@ namespace MemeMadness.Story
                 if (player == null) return;
 
                 int n = __instance.children != null ? __instance.children.Length : 0;
-                var key = Engine.Layout(player.playerID, n);
+                var layout = Engine.Layout(player.playerID, n);
                 int i = __instance.spawnedCards.Count;
 
-                if (key == null)
+                if (layout == null)
                 {
                     // BEFORE TAXES takes one random offer slot when the story offers it.
                     if (!Engine.OffersBeforeTaxes(player.playerID)) return;
                     // Range's upper bound is exclusive: with 5 cards the slot is 0 to 4; Max keeps
                     // the range valid when n is 0.
-                    if (i == 0) btSlot = UnityEngine.Random.Range(0, Mathf.Max(1, n));
-                    if (i != btSlot) return;
+                    if (i == 0) beforeTaxesSlot = UnityEngine.Random.Range(0, Mathf.Max(1, n));
+                    if (i != beforeTaxesSlot) return;
                     // Never adds a second BEFORE TAXES to one offer.
                     if (__instance.spawnedCards.Any(g => Cards.MadCards.KeyOf(g.GetComponent<CardInfo>()) == SC.BeforeTaxes)) return;
                     if (Cards.MadCards.KeyOf(__result != null ? __result.GetComponent<CardInfo>() : null) == SC.BeforeTaxes) return;
-                    key = new SC[n];
-                    key[i] = SC.BeforeTaxes;
+                    layout = new SC[n];
+                    layout[i] = SC.BeforeTaxes;
                 }
                 // A layout shorter than the offer leaves the later cards as spawned.
-                if (i >= key.Length) return;
-                if (!Cards.MadCards.ByKey.TryGetValue(key[i], out var info)) return;
+                if (i >= layout.Length) return;
+                if (!Cards.MadCards.ByKey.TryGetValue(layout[i], out var info)) return;
                 // The game's card is destroyed over the network before the replacement spawns in
                 // its place.
                 if (__result != null) PhotonNetwork.Destroy(__result);
