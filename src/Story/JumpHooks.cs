@@ -148,7 +148,7 @@ namespace MemeMadness.Story
             // With no leg raycasters, -1 lets the ray hit every layer.
             int mask = legs != null ? (int)legs.mask : -1;
             // At scale 1 the ray reaches 1.3 units above the player.
-            float dist = 1f * __instance.transform.localScale.x + 0.3f;
+            float dist = __instance.transform.localScale.x + 0.3f;
             bool ceiling = Physics2D.RaycastAll(__instance.transform.position, Vector2.up, dist, mask)
                 .Any(h => h.collider != null && h.collider.transform.root != __instance.transform.root);
 
