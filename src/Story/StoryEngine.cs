@@ -55,7 +55,7 @@ namespace MemeMadness.Story
         private static readonly SC[] Solitary = { SC.StareAtTheWall, SC.DigATunnel };
         private static readonly SC[] Sentence = { SC.ServeYourTime1, SC.ServeYourTime2, SC.ServeYourTime3 };
 
-        private class Teller
+        private class PlayerStory
         {
             public int Id;
             public readonly List<SC> Held = new List<SC>();
@@ -63,13 +63,13 @@ namespace MemeMadness.Story
             public bool TaxNext, TaxNow;
         }
 
-        private readonly Dictionary<int, Teller> players = new Dictionary<int, Teller>();
+        private readonly Dictionary<int, PlayerStory> players = new Dictionary<int, PlayerStory>();
         public Action<string> Log = s => { };
 
         /// <summary>"TaxEvasion" reads "Tax Evasion", "ServeYourTime1" "Serve Your Time 1".</summary>
         public static string TitleOf(Enum key) => Regex.Replace(key.ToString(), @"\B[A-Z0-9]", " $0");
 
-        private Teller Get(int id) => players.TryGetValue(id, out var p) ? p : players[id] = new Teller { Id = id };
+        private PlayerStory Get(int id) => players.TryGetValue(id, out var p) ? p : players[id] = new PlayerStory { Id = id };
 
         public void ResetGame() => players.Clear();
 
@@ -89,7 +89,7 @@ namespace MemeMadness.Story
             }
         }
 
-        private static SC[] Cell(Teller p) =>
+        private static SC[] Cell(PlayerStory p) =>
             !p.Held.Contains(SC.Prison) ? null
             : p.Held.Contains(SC.SolitaryConfinement) ? Solitary
             : new[] { Sentence.FirstOrDefault(s => !p.Held.Contains(s)), SC.PrisonBreak, SC.HitThePrisonGym, SC.GoViral };
@@ -150,21 +150,21 @@ namespace MemeMadness.Story
             return fx;
         }
 
-        private static void Schedule(Teller p, SC key)
+        private static void Schedule(PlayerStory p, SC key)
         {
             if (Offers.TryGetValue(key, out var offer)) p.Next = offer;
         }
 
-        private static void Release(Teller p, List<Effect> fx) =>
+        private static void Release(PlayerStory p, List<Effect> fx) =>
             Lose(p, fx, SC.Prison, SC.ServeYourTime1, SC.ServeYourTime2, SC.ServeYourTime3, SC.SolitaryConfinement);
 
-        private static void Lose(Teller p, List<Effect> fx, params SC[] keys)
+        private static void Lose(PlayerStory p, List<Effect> fx, params SC[] keys)
         {
             foreach (var key in keys.Where(p.Held.Remove))
                 fx.Add(new Effect { What = Effect.Kind.Remove, Player = p.Id, Card = key });
         }
 
-        private static void Gain(Teller p, List<Effect> fx, params SC[] keys)
+        private static void Gain(PlayerStory p, List<Effect> fx, params SC[] keys)
         {
             foreach (var key in keys)
             {
